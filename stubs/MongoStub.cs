@@ -9,7 +9,7 @@ listener.Start();
 while (true)
 {
     var client = listener.AcceptTcpClient();
-    Task.Run(() => Serve(client.GetStream()));
+    _ = Task.Run(() => Serve(client.GetStream()));
 }
 
 void Serve(Stream stream)
