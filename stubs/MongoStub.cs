@@ -50,14 +50,14 @@ BsonDocument Answer(BsonDocument command)
     lock (indexes)
     {
         indexes.TryAdd(space, [new BsonDocument { { "key", new BsonDocument("_id", 1) }, { "name", "_id_" } }]);
+        var list = indexes[space];
         foreach (var index in command.GetValue("indexes", new BsonArray()).AsBsonArray)
         {
-            if (!indexes[space].Any(existing => existing["name"] == index["name"]))
+            if (!list.Any(existing => existing["name"] == index["name"]))
             {
-                indexes[space].Add(index);
+                list.Add(index);
             }
         }
-        var list = indexes[space].DeepClone();
-        return name == "createIndexes" ? new BsonDocument("ok", 1) : new BsonDocument { { "cursor", new BsonDocument { { "id", 0L }, { "ns", space }, { "firstBatch", list } } }, { "ok", 1 } };
+        return name == "createIndexes" ? new BsonDocument("ok", 1) : new BsonDocument { { "cursor", new BsonDocument { { "id", 0L }, { "ns", space }, { "firstBatch", list.DeepClone() } } }, { "ok", 1 } };
     }
 }
