@@ -49,7 +49,7 @@ namespace ConsoleApplication1
             Console.Read();
         }
 
-        static async System.Threading.Tasks.Task Test()
+        static async Task Test()
         {
             var dbSettings = new MongoClientSettings();
             dbSettings.Server = new MongoServerAddress("localhost", 27017);
